@@ -60,11 +60,14 @@ namespace Tests
         }
 
         [Fact]
-        public void SetWindowMakesTheVideoWindowAChildOfTheParent()
+        public void GraphEventsGoToTheNotifyWindowAndTheVideoIntoTheParent()
         {
             DirectShowVideoPlayer player = new DirectShowVideoPlayer();
-            player.Init(WriteAvi(40000, 25, 16, 16), IntPtr.Zero);
+            player.Init(WriteAvi(40000, 25, 16, 16), new IntPtr(4343));
             FilgraphManagerClass graph = GraphOf(player);
+            Assert.Equal(4343, graph.NotifyWindow);
+            // WM_GRAPHNOTIFY, WM_APP + 1
+            Assert.Equal(0x8001, graph.NotifyMessage);
 
             player.SetWindow(new IntPtr(4242));
             Assert.Equal(4242, graph.Owner);

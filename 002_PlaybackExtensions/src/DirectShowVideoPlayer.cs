@@ -117,6 +117,9 @@ namespace PlaybackExtensions
 
                     // Render the file to create the video window
                     m_objFilterGraph.RenderFile(fileName);
+                    // Graph events such as EC_COMPLETE are posted to the host's window as
+                    // WM_GRAPHNOTIFY.
+                    m_objMediaEventEx.SetNotifyWindow((int)notifWindowHandle, WM_GRAPHNOTIFY, 0);
                     // The cursor starts hidden over the video; call HideCursor(false) to show it
                     // again.
                     HideCursor(true);

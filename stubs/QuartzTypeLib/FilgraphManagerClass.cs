@@ -57,8 +57,12 @@ namespace QuartzTypeLib
     {
     }
 
+    /// <summary>
+    /// Sends the graph's events to a window as a message.
+    /// </summary>
     public interface IMediaEventEx : IMediaEvent
     {
+        void SetNotifyWindow(int hwnd, int lMsg, int lInstanceData);
     }
 
     public interface IMediaTypeInfo
@@ -91,6 +95,8 @@ namespace QuartzTypeLib
         private int messageDrain;
         private int visible;
         private int autoShow;
+        private int notifyWindow;
+        private int notifyMessage;
 
         /// <summary>
         /// Builds the graph for a file: reads the main header ("avih") of a RIFF AVI file, which
@@ -270,6 +276,32 @@ namespace QuartzTypeLib
             set
             {
                 this.autoShow = value;
+            }
+        }
+
+        /// <summary>
+        /// Keeps the window and message for the graph's events; the graph has no clock, so it
+        /// never reaches the end of the file and posts none.
+        /// </summary>
+        public void SetNotifyWindow(int hwnd, int lMsg, int lInstanceData)
+        {
+            this.notifyWindow = hwnd;
+            this.notifyMessage = lMsg;
+        }
+
+        public int NotifyWindow
+        {
+            get
+            {
+                return this.notifyWindow;
+            }
+        }
+
+        public int NotifyMessage
+        {
+            get
+            {
+                return this.notifyMessage;
             }
         }
 
