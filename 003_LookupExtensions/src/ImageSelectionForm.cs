@@ -394,6 +394,8 @@ namespace LookupExtensions
                 if (!aPictureIsMarked) if (MessageBox.Show("Not any image is marked, no images will be added.", "Artist Images", MessageBoxButtons.OKCancel) != DialogResult.OK)
                     {
                         e.Cancel = true;
+                        // The user goes on choosing, so a later Cancel or close box cancels.
+                        okPressed = false;
                     }
             }
         }
@@ -580,14 +582,18 @@ namespace LookupExtensions
                 // runs, so DoWork and this handler read the same entry.
                 ImageData imageData = imagesReadFromPage[imagesReadIndex];
                 // Every loaded image joins the list, whether or not the filters show it, so
-                // FillImageViewer can reapply the filters without loading again.
-                lastFmArtistLookup.ArtistInfo.ImageDataList.Add(imageData);
+                // FillImageViewer can reapply the filters without loading again. An image whose
+                // download failed has no stream and is left out.
+                if (e.Error == null)
+                {
+                    lastFmArtistLookup.ArtistInfo.ImageDataList.Add(imageData);
 
 
-                AddImageToViewer(imageData);
+                    AddImageToViewer(imageData);
 
 
-                thumbnailsLoaded++;
+                    thumbnailsLoaded++;
+                }
                 // Index läuft immer mit der eingelesenen Seite mit (und wird nicht in der Information gesetzt)
                 imagesReadIndex++;
 
