@@ -359,7 +359,7 @@ namespace LookupExtensions
             if (this.DialogResult == DialogResult.OK) okPressed = true;
 
             // A running worker cannot be stopped at once, so the close is refused and cancellation
-            // requested; the worker's completion handler sees e.Cancelled and calls Close() again.
+            // requested; the worker's completion handler sees it and calls Close() again.
             if (pageLoader.IsBusy)
             {
                 pageLoader.CancelAsync();
@@ -506,8 +506,10 @@ namespace LookupExtensions
             else
             {
                 // On failure imagesReadFromPage holds whatever the lookup returned, so the
-                // completion handler checks it for null and empty.
+                // completion handler checks it for null and empty. Get More asks for this page
+                // again.
                 pageLoader.ReportProgress(0, "Failed.");
+                currentPage--;
             }
             
             if (pageLoader.CancellationPending)
@@ -523,7 +525,8 @@ namespace LookupExtensions
         /// <param name="e"></param>
         private void pageLoader_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            // A close can come after DoWork has returned, when e.Cancelled is no longer set.
+            if (e.Cancelled || pageLoader.CancellationPending)
             {
                 this.Close();
             }
@@ -572,7 +575,7 @@ namespace LookupExtensions
         /// <param name="e"></param>
         private void thumbnailLoader_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            if (e.Cancelled || thumbnailLoader.CancellationPending)
             {
                 this.Close();
             }
@@ -693,7 +696,8 @@ namespace LookupExtensions
         /// <param name="e"></param>
         private void btnGetMore_Click(object sender, EventArgs e)
         {
-            // Each click asks for the next page; currentPage starts at 0 for the first load.
+            // Each click asks for the page after the last one read; currentPage starts at 0 for
+            // the first load.
             if (allImagesRead == false)
             {
                 currentPage++;
