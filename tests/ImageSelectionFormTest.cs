@@ -169,25 +169,23 @@ namespace Tests
         /// </summary>
         private static Control UiThread()
         {
-            lock (typeof(ImageSelectionFormTest))
+            // The tests of one class run one at a time, so no lock is needed.
+            if (uiThreadControl == null)
             {
-                if (uiThreadControl == null)
+                ManualResetEvent started = new ManualResetEvent(false);
+                Thread uiThread = new Thread(delegate()
                 {
-                    ManualResetEvent started = new ManualResetEvent(false);
-                    Thread uiThread = new Thread(delegate()
-                    {
-                        uiThreadControl = new Control();
-                        uiThreadControl.CreateControl();
-                        started.Set();
-                        Application.Run();
-                    });
-                    uiThread.IsBackground = true;
-                    uiThread.SetApartmentState(ApartmentState.STA);
-                    uiThread.Start();
-                    started.WaitOne();
-                }
-                return uiThreadControl;
+                    uiThreadControl = new Control();
+                    uiThreadControl.CreateControl();
+                    started.Set();
+                    Application.Run();
+                });
+                uiThread.IsBackground = true;
+                uiThread.SetApartmentState(ApartmentState.STA);
+                uiThread.Start();
+                started.WaitOne();
             }
+            return uiThreadControl;
         }
 
         private static List<string> Labels(ListView listView)
