@@ -31,8 +31,8 @@ namespace PlaybackExtensions
     }
 
     /// <summary>
-    /// This class allows we to play a video file, lets we
-    /// set window size, position, owner and their states. This class is reated in C# for managing
+    /// This class allows us to play a video file, lets us
+    /// set window size, position, owner and their states. This class is created in C# for managing
     /// a media content interface instance on which we can invoke methods to play video, set position,
     /// volume, window size etc.
     /// </summary>
@@ -46,7 +46,7 @@ namespace PlaybackExtensions
         const int EC_COMPLETE = 0x01;
         const int WS_CHILD = 0x40000000;
         const int WS_CLIPCHILDREN = 0x02000000;
-        const int CLIPSIBLINGS = 0x04000000;
+        const int WS_CLIPSIBLINGS = 0x04000000;
         /// <summary>
         /// OLE Automation booleans use -1 for true, not 1.
         /// </summary>
@@ -270,8 +270,8 @@ namespace PlaybackExtensions
                 // Maps a 0 to 100 scale onto IBasicAudio.Volume, which is in hundredths of a
                 // decibel from -10000 (silent) to 0 (full). The cube makes the drop steeper near
                 // the bottom: 100 gives 0, 50 gives -(50^3)/100 = -1250, and 0 gives -10000.
-                double inevere = 0 - (volume - 100);
-                double cube = Math.Pow(inevere, 3);
+                double inverse = 0 - (volume - 100);
+                double cube = Math.Pow(inverse, 3);
                 m_objBasicAudio.Volume = (int)((-cube) / 100);
             }
         }
