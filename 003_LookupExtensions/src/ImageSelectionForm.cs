@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LookupExtensions;
 using System.Windows.Forms;
 using System.Drawing;
 
@@ -129,7 +128,7 @@ namespace LookupExtensions
             this.btnCheckAll.TabIndex = 1;
             this.btnCheckAll.Text = "Mark All";
             this.btnCheckAll.UseVisualStyleBackColor = true;
-            this.btnCheckAll.Click += new System.EventHandler(this.buttonCheckAll_Click);
+            this.btnCheckAll.Click += new System.EventHandler(this.btnCheckAll_Click);
             // 
             // btnUncheckAll
             // 
@@ -219,7 +218,7 @@ namespace LookupExtensions
             this.txtMinImageHeight.Size = new System.Drawing.Size(47, 20);
             this.txtMinImageHeight.TabIndex = 12;
             this.txtMinImageHeight.Text = "400";
-            this.txtMinImageHeight.Validating += new System.ComponentModel.CancelEventHandler(this.txtMinHeight_Validating);
+            this.txtMinImageHeight.Validating += new System.ComponentModel.CancelEventHandler(this.txtMinImageHeight_Validating);
             this.txtMinImageHeight.Validated += new System.EventHandler(this.txtMinImageHeight_Validated);
             // 
             // lblMinHeight
@@ -332,7 +331,7 @@ namespace LookupExtensions
             this.PerformLayout();
         }
 
-        private void buttonCheckAll_Click(object sender, EventArgs e)
+        private void btnCheckAll_Click(object sender, EventArgs e)
         {
             for (int i = 0; i < imagesListView.Items.Count; i++)
             {
@@ -770,7 +769,7 @@ namespace LookupExtensions
             FillImageViewer();
         }
 
-        private void txtMinHeight_Validating(object sender, System.ComponentModel.CancelEventArgs e)
+        private void txtMinImageHeight_Validating(object sender, System.ComponentModel.CancelEventArgs e)
         {
             int h;
             // Same rule as for the width: a non-integer keeps focus, the previous height stays.
